@@ -19,5 +19,12 @@ namespace MediaCenter
             [DispId(1)]
             set;
         }
+
+        string Path
+        {
+            get;
+        }
+
+        IMJFilesAutomation GetFiles();
     }
 }
