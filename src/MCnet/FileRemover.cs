@@ -44,7 +44,8 @@ namespace MCnet
                     var playlists = new MCAutomation().GetPlaylists();
                     for (int i = 0; i < playlists.GetNumberPlaylists() && _playlist == null; i++)
                     {
-                        if (string.Equals(playlists.GetPlaylist(i).Path, PlaylistPath, StringComparison.OrdinalIgnoreCase)) { _playlist = playlists.GetPlaylist(i); }
+                        var playlist = playlists.GetPlaylist(i);
+                        if (string.Equals(playlist.Path, PlaylistPath, StringComparison.OrdinalIgnoreCase)) { _playlist = playlist; }
                     }
                     if (_playlist == null) { throw new ArgumentException("Playlist not found in Media Center: " + PlaylistPath); }
                 }
