@@ -38,15 +38,22 @@ namespace MediaCenter
             _folder = Path.GetFullPath(folder + "/");
         }
 
-        private string[] PlaylistFiles { get { return Directory.GetFiles(_folder, "*.txt", SearchOption.AllDirectories).Where(f => f != _folder + "Library.txt").OrderBy(f => f).ToArray(); } }
+        private string[] _playlistFiles;
 
-        public IMJPlaylistsAutomation GetPlaylists() { return this; }
+        /// <summary>
+        /// The playlists as they are now: every .txt file under the folder but Library.txt.
+        /// </summary>
+        public IMJPlaylistsAutomation GetPlaylists()
+        {
+            _playlistFiles = Directory.GetFiles(_folder, "*.txt", SearchOption.AllDirectories).Where(f => f != _folder + "Library.txt").OrderBy(f => f).ToArray();
+            return this;
+        }
 
-        public int GetNumberPlaylists() { return PlaylistFiles.Length; }
+        public int GetNumberPlaylists() { return _playlistFiles.Length; }
 
         public IMJPlaylistAutomation GetPlaylist(int index)
         {
-            var file = PlaylistFiles[index];
+            var file = _playlistFiles[index];
             return new Playlist(this, file, file.Substring(_folder.Length, file.Length - _folder.Length - 4).Replace('/', '\\'));
         }
 
