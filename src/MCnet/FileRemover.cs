@@ -60,9 +60,10 @@ namespace MCnet
             for (int i = 0; i < files.GetNumberFiles(); i++)
             {
                 var file = files.GetFile(i);
-                if (!RemoveFilesThatExist && File.Exists(file.Filename))
+                var filename = file.Filename;
+                if (!RemoveFilesThatExist && File.Exists(filename))
                 {
-                    Logger.Instance.AddLogMessage("Skipped (exists on disk): " + file.Filename);
+                    Logger.Instance.AddLogMessage("Skipped (exists on disk): " + filename);
                     FilesSkipped++;
                     continue;
                 }
@@ -75,16 +76,16 @@ namespace MCnet
                 try
                 {
                     file.RemoveFromLibrary();
-                    Logger.Instance.AddLogMessage("Removed: " + file.Filename);
-                    if (DeleteFilesFromDisk && File.Exists(file.Filename))
+                    Logger.Instance.AddLogMessage("Removed: " + filename);
+                    if (DeleteFilesFromDisk && File.Exists(filename))
                     {
-                        DeleteFromDisk(file.Filename);
+                        DeleteFromDisk(filename);
                     }
                     FilesProcessed++;
                 }
                 catch (Exception ex)
                 {
-                    Logger.Instance.AddLogMessage("Failed: " + file.Filename);
+                    Logger.Instance.AddLogMessage("Failed: " + filename);
                     Logger.Instance.AddLogMessage(ex);
                     FilesFailed++;
                 }
