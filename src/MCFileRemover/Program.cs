@@ -209,7 +209,7 @@ namespace MCFileRemover
             if (show_help)
             {
                 ShowHelp(p);
-                Environment.Exit(1);
+                Environment.Exit((int)ExitTypes.Cancelled);
             }
 
             if (extra != null && extra.Count > 0)
