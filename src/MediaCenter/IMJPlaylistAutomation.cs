@@ -2,10 +2,6 @@ namespace MediaCenter
 {
     using System.Runtime.InteropServices;
 
-    // EXTERNAL TYPES
-
-    // INTERFACES
-
     [ComImport()]
     [TypeIdentifier()]
     [Guid("019514D4-0444-488A-9446-C4EC179D8149")]
